@@ -309,8 +309,6 @@ namespace LethalBounty
                 return false;
 
             // These checks compare display names, so they depend on the renames in GetDisplayName.
-            // "Red Locust Bees" is renamed there to "Circuit Bees", so that check only matches
-            // when the enemy name is not renamed.
             string displayName = GetDisplayName(enemyType);
 
             // Hygrodere is never a bounty
@@ -321,7 +319,7 @@ namespace LethalBounty
             if (enemyType.isDaytimeEnemy)
             {
                 if (displayName == "Giant Sapsucker") return true;
-                if (displayName == "Red Locust Bees") return true;
+                if (displayName == "Circuit Bees") return true;
                 if (displayName == "Roaming Locusts") return false;
                 if (displayName == "Tulip Snakes") return true;
             }

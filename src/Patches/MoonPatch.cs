@@ -14,6 +14,7 @@ namespace LethalBounty.Patches
             // drops the previous moon's state.
             EnemySpawnPatch.Reset();
 			BountyManager.ActiveBounties.Clear();
+			BountyNetworking.Clear();
 
 			if (Plugin.Instance.Configuration.ResetKillStreakOnOrbit.Value)
 			{
