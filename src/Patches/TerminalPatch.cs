@@ -42,8 +42,14 @@ namespace LethalBounty.Patches
 				return false;
 			}
 
+			// One moon's bounty, matched by name or prefix after the command word
+			MoonBountySyncData? moonBounty =
+				text.StartsWith("bounty ") || text.StartsWith("bounties ")
+					? FindBountyFromCommand(text.Substring(text.IndexOf(' ')))
+					: null;
+
 			// Bounty board command
-			if (text != "bounties" && text != "bounty")
+			if (text != "bounties" && text != "bounty" && moonBounty == null)
 			{
 				// Any other input goes to the game's parser unchanged.
 				return true;
@@ -52,8 +58,9 @@ namespace LethalBounty.Patches
 			var node =
 				ScriptableObject.CreateInstance<TerminalNode>();
 
-			node.displayText =
-				BountyManager.GetBountyBoardText();
+			node.displayText = moonBounty != null
+				? BuildMoonBountyText(moonBounty)
+				: BountyManager.GetBountyBoardText();
 
 			node.clearPreviousText = true;
 
