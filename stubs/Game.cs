@@ -238,7 +238,6 @@ public class Terminal : NetworkBehaviour
 {
     public TMP_InputField screenText;
     public int textAdded;
-    public TerminalNode currentNode;
 
     // What a player types after the prompt, then submits.
     public void TypeAndSubmit(string typed)
@@ -260,7 +259,6 @@ public class Terminal : NetworkBehaviour
 
     public void LoadNewNode(TerminalNode node)
     {
-        currentNode = node;
         screenText.text = (node.clearPreviousText ? "" : screenText.text) + node.displayText + "\n\n>";
         textAdded = 0;
     }

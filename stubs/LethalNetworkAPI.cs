@@ -10,8 +10,7 @@ namespace LethalNetworkAPI
 {
     public enum LNetworkVariableWritePerms
     {
-        Server,
-        Everyone
+        Server
     }
 
     public class LNetworkVariable<TData>

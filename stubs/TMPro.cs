@@ -6,7 +6,6 @@ namespace TMPro
 {
     public enum TextAlignmentOptions
     {
-        TopLeft,
         TopRight
     }
 

@@ -48,7 +48,6 @@ namespace UnityEngine
         {
             return live.OfType<T>().Where(x => x is Component c && c.gameObject.activeSelf).ToArray();
         }
-
     }
 
     public class GameObject : Object
