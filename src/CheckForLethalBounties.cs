@@ -158,9 +158,12 @@ namespace LethalBounty
 
                 grabbable.SetScrapValue(value);
 
-                // Sets the item's weight property to 1 rather than 0.
+                // Sets the weight of the reward's own copy of the item to 1, which weighs 0 lb.
                 if (newValue.ZeroWeight)
+                {
+                    grabbable.itemProperties = UnityEngine.Object.Instantiate(grabbable.itemProperties);
                     grabbable.itemProperties.weight = 1f;
+                }
 
                 Plugin.Instance.logger.LogInfo(
                     $"[REWARD SYNC] Applied ${value} to " +
@@ -217,7 +220,10 @@ namespace LethalBounty
             grabbable.SetScrapValue(value);
 
             if (zeroWeight)
+            {
+                grabbable.itemProperties = UnityEngine.Object.Instantiate(grabbable.itemProperties);
                 grabbable.itemProperties.weight = 1f;
+            }
 
             Plugin.Instance.logger.LogInfo(
                 $"[REWARD SYNC] Applied ${value}, ZeroWeight={zeroWeight} " +

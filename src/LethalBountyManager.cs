@@ -127,10 +127,10 @@ namespace LethalBounty
                 ? 0 : level.maxOutsideEnemyPowerCount / 3;
             int daytimeWeight = Plugin.Instance.Configuration.DisableDaytimeBounties.Value
                 ? 0 : level.maxDaytimeEnemyPowerCount / 3;
-            // This can be zero or negative when outside power is greater than or equal to indoor
-            // power. A non-positive weight is never rolled because of the "> 0" guard below.
+            // This is zero when outside power is greater than or equal to indoor power, and a zero
+            // weight is never rolled because of the "> 0" guard below.
             int assassinationWeight = Plugin.Instance.Configuration.DisableAssassinationBounties.Value
-                ? 0 : level.maxEnemyPowerCount - level.maxOutsideEnemyPowerCount;
+                ? 0 : Mathf.Max(0, level.maxEnemyPowerCount - level.maxOutsideEnemyPowerCount);
 
             // If this is 0 or less, the loop is skipped and Type keeps its enum default.
             int totalWeight = indoorWeight + outdoorWeight + daytimeWeight + assassinationWeight;
@@ -706,10 +706,13 @@ namespace LethalBounty
                 data.Grabbable = grabbable;
             }
 
-            // itemProperties is shared by every instance of the item type, so this changes the
-            // weight of all copies, not just this reward.
+            // itemProperties is shared by every instance of the item type, so the reward gets its
+            // own copy before the weight changes, and other copies keep theirs.
             if (Plugin.Instance.Configuration.OverrideScrapWeight.Value)
+            {
+                grabbable.itemProperties = UnityEngine.Object.Instantiate(grabbable.itemProperties);
                 grabbable.itemProperties.weight = 1f;
+            }
 
             // Setup finishes before Spawn, and the object is destroyed if there is no
             // NetworkObject, so an unsynced copy never stays on the server.

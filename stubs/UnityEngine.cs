@@ -33,6 +33,15 @@ namespace UnityEngine
             return copy;
         }
 
+        // Any other object, such as a scriptable object, is copied field by field.
+        public static T Instantiate<T>(T original) where T : Object
+        {
+            T copy = (T)((Object)original).MemberwiseClone();
+            copy.name = original.name + "(Clone)";
+            live.Add(copy);
+            return copy;
+        }
+
         public static void Destroy(Object obj)
         {
             if (obj is GameObject gameObject)

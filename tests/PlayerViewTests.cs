@@ -57,12 +57,13 @@ public class PlayerViewTests
         GameWorld.LiveEnemies[0].KillEnemy();
         GrabbableObject first = Loot.Single();
         first.SetScrapValue(1);
-        first.itemProperties.weight = 1.5f;
+        first.itemProperties = Axle;
 
         string log = Log(() => GameWorld.LiveEnemies[0].KillEnemy());
         Assert.Contains("[REWARD SYNC] Applied $85 to Large axle", log);
         Assert.Equal(77, first.scrapValue);
         Assert.Equal(1f, first.itemProperties.weight);
+        Assert.Equal(1.16f, Axle.weight);
 
         GameWorld.Client.SpawnManager.SpawnedObjects.Remove(first.NetworkObjectId);
         first.SetScrapValue(1);

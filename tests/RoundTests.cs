@@ -141,6 +141,7 @@ public class RoundTests
 
                 Assert.Equal(fullClear ? new[] { 77, 85, 92, 77 } : new[] { 77, 85, 92 }, Loot.Select(x => x.scrapValue));
                 Assert.All(Loot, x => Assert.Equal(1f, x.itemProperties.weight));
+                Assert.Equal(1.16f, Axle.weight);
                 Assert.Equal(new[] { "Bounty has been completed!" }, Chat.Skip(chat));
                 Assert.Equal(3, BountyManager.KillStreak);
             });
