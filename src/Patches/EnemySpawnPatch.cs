@@ -219,7 +219,7 @@ namespace LethalBounty.Patches
 
             // The vent's own enemyTypeIndex is passed while the spawned type comes from enemyType.
             GameObject spawnedEnemy =
-                (GameObject)roundManager.SpawnEnemyGameObject(
+                roundManager.SpawnEnemyGameObject(
                     vent.floorNode.position,
                     vent.floorNode.eulerAngles.y,
                     vent.enemyTypeIndex,
@@ -285,7 +285,7 @@ namespace LethalBounty.Patches
 			    $"Spawning outdoor enemy: {enemyType.enemyName}");
 
             GameObject spawnedEnemy =
-                (GameObject)roundManager.SpawnEnemyGameObject(
+                roundManager.SpawnEnemyGameObject(
                     spawnPos,
                     UnityEngine.Random.Range(0f, 360f),
                     -1,
