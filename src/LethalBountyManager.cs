@@ -694,15 +694,14 @@ namespace LethalBounty
                 return;
             }
 
-            int value = bountyValue;
-            grabbable.SetScrapValue(value);
+            grabbable.SetScrapValue(bountyValue);
 
             // Full clear rewards carry no bounty reward data
             if (!fullClear)
             {
                 var data = obj.AddComponent<BountyRewardData>();
                 data.EnemyName = GetDisplayName(enemyType);
-                data.Value = value;
+                data.Value = bountyValue;
                 data.Grabbable = grabbable;
             }
 
@@ -729,7 +728,7 @@ namespace LethalBounty
 
             BountyNetworking.SyncReward(
                 netObj,
-                value,
+                bountyValue,
                 Plugin.Instance.Configuration.OverrideScrapWeight.Value
             );
         }
